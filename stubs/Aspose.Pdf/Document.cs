@@ -42,8 +42,19 @@ namespace Aspose.Pdf
         /// <summary>Throws when the file is missing or the password does not open it.</summary>
         public Document(string file, string password) : this()
         {
-            source = PdfReader.Open(new MemoryStream(File.ReadAllBytes(file)), password, PdfDocumentOpenMode.Import);
-            if (source.SecuritySettings.IsEncrypted)
+            bool asked = false;
+            // PDFsharp asks for the password only when the file is protected, and asks again while it is wrong.
+            source = PdfReader.Open(new MemoryStream(File.ReadAllBytes(file)), PdfDocumentOpenMode.Import, args =>
+            {
+                args.Password = password;
+                args.Abort = asked;
+                asked = true;
+            });
+            if (source == null)
+            {
+                throw new UnauthorizedAccessException("The password does not open " + file);
+            }
+            if (asked)
             {
                 this.password = password;
             }

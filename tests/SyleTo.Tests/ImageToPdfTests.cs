@@ -28,7 +28,7 @@ public class ImageToPdfTests : IDisposable
         Directory.Delete(dir, true);
     }
 
-    internal static string MakeImage(string folder, string name, int width, int height, ImageFormat format)
+    private static string MakeImage(string folder, string name, int width, int height, ImageFormat format)
     {
         string file = Path.Combine(folder, name);
         using (Bitmap bitmap = new Bitmap(width, height))
@@ -50,9 +50,9 @@ public class ImageToPdfTests : IDisposable
         Assert.Equal(height, page.Height.Point);
         PdfDictionary xobjects = page.Resources.Elements.GetDictionary("/XObject");
         Assert.Single(xobjects.Elements);
-        foreach (var item in xobjects.Elements)
+        foreach (string key in xobjects.Elements.Keys)
         {
-            PdfDictionary image = (PdfDictionary)((PdfSharp.Pdf.Advanced.PdfReference)item.Value).Value;
+            PdfDictionary image = xobjects.Elements.GetDictionary(key);
             Assert.Equal(width, image.Elements.GetInteger("/Width"));
             Assert.Equal(height, image.Elements.GetInteger("/Height"));
         }

@@ -28,6 +28,23 @@ public class ImageToPdfTests : IDisposable
         Directory.Delete(dir, true);
     }
 
+    // What the action writes to the console.
+    internal static string CaptureConsole(Action action)
+    {
+        TextWriter console = Console.Out;
+        StringWriter output = new StringWriter();
+        Console.SetOut(output);
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return output.ToString();
+    }
+
     private static string MakeImage(string folder, string name, int width, int height, ImageFormat format)
     {
         string file = Path.Combine(folder, name);

@@ -69,19 +69,23 @@ public class OperPdfTests : IDisposable
         return text.ToString();
     }
 
-    // The stamp is blue 50-point text, turned 45 degrees about the page centre, at half opacity.
-    private static void AssertWatermark(PdfPage page, bool expected)
+    // The output is under a quarter of the source with the same pages, and page 1 alone has the
+    // stamp: blue 50-point text, turned 45 degrees about the page centre, at half opacity.
+    private static void AssertCompressedAndStamped(string src, string outFile)
     {
-        string content = Content(page);
-        Assert.Equal(expected, content.Contains(" Tf"));
-        if (expected)
+        Assert.True(new FileInfo(outFile).Length < new FileInfo(src).Length / 4);
+        Assert.Equal(new[] { 1, 2, 3 }, Widths(outFile));
+        PdfDocument doc = PdfReader.Open(outFile, PdfDocumentOpenMode.Import);
+        for (int i = 0; i < 3; i++)
         {
-            Assert.Contains("0 0 1 rg", content);
-            Assert.Contains("/F0 50 Tf", content);
-            Assert.Contains(string.Format("0.7071068 0.7071068 -0.7071068 0.7071068 {0} 421 cm", page.Width.Point / 2), content);
-            PdfDictionary states = page.Resources.Elements.GetDictionary("/ExtGState");
-            Assert.Contains(states.Elements.Keys, key => Math.Abs(states.Elements.GetDictionary(key).Elements.GetReal("/ca") - 0.5) < 0.01);
+            Assert.Equal(i == 0, Content(doc.Pages[i]).Contains(" Tf"));
         }
+        string first = Content(doc.Pages[0]);
+        Assert.Contains("0 0 1 rg", first);
+        Assert.Contains("/F0 50 Tf", first);
+        Assert.Contains("0.7071068 0.7071068 -0.7071068 0.7071068 50.5 421 cm", first);
+        PdfDictionary states = doc.Pages[0].Resources.Elements.GetDictionary("/ExtGState");
+        Assert.Contains(states.Elements.Keys, key => Math.Abs(states.Elements.GetDictionary(key).Elements.GetReal("/ca") - 0.5) < 0.01);
     }
 
     [Fact]
@@ -139,12 +143,7 @@ public class OperPdfTests : IDisposable
         string src = MakePdf("photos.pdf", 3, photos: true);
         string outFile = Path.Combine(dir, "small.pdf");
         Assert.Equal(1, OperPdf.Compress(src, outFile, 30, null, "Mark", 1));
-        Assert.True(new FileInfo(outFile).Length < new FileInfo(src).Length / 4);
-        PdfDocument doc = PdfReader.Open(outFile, PdfDocumentOpenMode.Import);
-        Assert.Equal(new[] { 1, 2, 3 }, Widths(outFile));
-        AssertWatermark(doc.Pages[0], true);
-        AssertWatermark(doc.Pages[1], false);
-        AssertWatermark(doc.Pages[2], false);
+        AssertCompressedAndStamped(src, outFile);
     }
 
     [Fact]
@@ -152,20 +151,12 @@ public class OperPdfTests : IDisposable
     {
         string src = MakePdf("plain.pdf", 3);
         string outFile = Path.Combine(dir, "small.pdf");
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
-        {
-            Assert.Equal(2, OperPdf.Compress(src, outFile, 30, null, null, 0));
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        int ret = 0;
+        string output = ImageToPdfTests.CaptureConsole(() => ret = OperPdf.Compress(src, outFile, 30, null, null, 0));
+        Assert.Equal(2, ret);
         Assert.False(File.Exists(outFile));
         // Compress2 would say so a second time.
-        Assert.Single(output.ToString().Split('\n'), line => line.Contains("无法压缩"));
+        Assert.Single(output.Split('\n'), line => line.Contains("无法压缩"));
     }
 
     [Fact]
@@ -176,11 +167,6 @@ public class OperPdfTests : IDisposable
         string[] temp = Directory.GetDirectories(Path.GetTempPath());
         Assert.Equal(1, OperPdf.Compress2(src, outFile, 30, "pw", "Mark", 1));
         Assert.Equal(temp, Directory.GetDirectories(Path.GetTempPath()));
-        Assert.True(new FileInfo(outFile).Length < new FileInfo(src).Length / 4);
-        PdfDocument doc = PdfReader.Open(outFile, PdfDocumentOpenMode.Import);
-        Assert.Equal(new[] { 1, 2, 3 }, Widths(outFile));
-        AssertWatermark(doc.Pages[0], true);
-        AssertWatermark(doc.Pages[1], false);
-        AssertWatermark(doc.Pages[2], false);
+        AssertCompressedAndStamped(src, outFile);
     }
 }

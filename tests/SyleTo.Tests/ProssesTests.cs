@@ -8,10 +8,7 @@ public class ProssesTests
     public void WriteUpdatesTheIniFileAndEchoesTheEntry()
     {
         string ini = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".ini");
-        TextWriter console = Console.Out;
-        StringWriter output = new StringWriter();
-        Console.SetOut(output);
-        try
+        string output = ImageToPdfTests.CaptureConsole(() =>
         {
             prosses.iniFile = ini;
             prosses.Write("s1", "k", "1");
@@ -19,13 +16,9 @@ public class ProssesTests
             prosses.Write("s2", "x", "y");
             prosses.iniFile = null;
             prosses.Write("s3", "z", "1");
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+        });
         Assert.Equal(new[] { "[s1]", "k=2", "[s2]", "x=y" }, File.ReadAllLines(ini));
         File.Delete(ini);
-        Assert.Equal(string.Join(Environment.NewLine, "s1", "k=1", "s1", "k=2", "s2", "x=y", ""), output.ToString());
+        Assert.Equal(string.Join(Environment.NewLine, "s1", "k=1", "s1", "k=2", "s2", "x=y", ""), output);
     }
 }

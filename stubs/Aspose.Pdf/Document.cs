@@ -24,7 +24,7 @@ namespace Aspose.Pdf
 
     public sealed class Document : IDisposable
     {
-        internal readonly PdfDocument pdf = new PdfDocument();
+        private readonly PdfDocument pdf = new PdfDocument();
         // The opened file in Import mode, the only mode PDFsharp copies pages from.
         private readonly PdfDocument source;
         // Kept so that a saved copy stays protected until Decrypt is called.

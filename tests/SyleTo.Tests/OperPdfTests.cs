@@ -36,11 +36,17 @@ public class OperPdfTests : IDisposable
                     using (MemoryStream png = new MemoryStream())
                     {
                         for (int x = 0; x < 400; x++)
+                        {
                             for (int y = 0; y < 300; y++)
+                            {
                                 bitmap.SetPixel(x, y, Color.FromArgb(x * 255 / 400 ^ random.Next(64), y * 255 / 300, random.Next(256)));
+                            }
+                        }
                         bitmap.Save(png, ImageFormat.Png);
                         using (XGraphics gfx = XGraphics.FromPdfPage(page))
+                        {
                             gfx.DrawImage(XImage.FromStream(png), 0, 0, 100, 300);
+                        }
                     }
                 }
             }

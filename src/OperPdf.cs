@@ -99,6 +99,7 @@ class OperPdf
     /// <param name="fileList">合并文件列表，文件名|文件打开密码|页码</param>
     public static int Merge(string outFile, List<string> fileList)
     {
+        List<Document> srcDocs = new List<Document>();
         try
         {
             // Each entry has the form file|password|pages, where the password and pages parts are
@@ -111,9 +112,10 @@ class OperPdf
                 string pwd=strArr.Length>1?strArr[1]:"";
                 string pages = strArr.Length > 2 ? strArr[2] : "";
 
-                // Source documents opened here are never disposed, so all of them stay open until
-                // the merged file is saved.
+                // Source documents opened here stay open until the merged file is saved, and are
+                // disposed after it, or after a failing entry, so their files can be deleted.
                 Document pdfd2 = new Document(pdfFile, string.IsNullOrEmpty(pwd) ? "" : pwd);
+                srcDocs.Add(pdfd2);
                 List<int> pglist =  Util.GetPage(pages, pdfd2.Pages.Count);
                 if (pglist==null || pglist.Count<1)
                 {
@@ -140,6 +142,13 @@ class OperPdf
         {
             Console.WriteLine(string.Format("转换失败：{0}{1}", ex.Message, ex.StackTrace));
             return 0;
+        }
+        finally
+        {
+            foreach (Document srcDoc in srcDocs)
+            {
+                srcDoc.Dispose();
+            }
         }
     }
     #endregion

@@ -13,15 +13,16 @@ class ToPdf
         List<string> outList = new List<string>();
         for (int i = 0; i < imageList.Count; i++)
         {
+            System.Drawing.Image image = null;
             try
             {
                 // Each image is handled separately; a failure adds "" instead of a path, so
                 // outList always has one entry per input and the indexes match.
-                System.Drawing.Image image = System.Drawing.Image.FromFile(imageList[i]);
+                image = System.Drawing.Image.FromFile(imageList[i]);
                 int newWidth = image.Width;
                 int newHight = image.Height;
-                // The product is computed as int before it is widened to long.
-                long pixelTotal = newWidth * newHight;
+                // The product is computed as long, so a huge image cannot wrap below the limit.
+                long pixelTotal = (long)newWidth * newHight;
                 long find = 100000000;
                 // The limit is 100,000,000 pixels. For example, 20000x10000 has a ratio of 2, and
                 // each side is divided by that ratio, giving 10000x5000 (about a quarter of the
@@ -34,6 +35,7 @@ class ToPdf
                     Bitmap map = new Bitmap(newWidth, newHight, PixelFormat.Format32bppArgb);
                     Graphics g = Graphics.FromImage(map);
                     g.DrawImage(image, new System.Drawing.Rectangle(0, 0, newWidth, newHight));
+                    g.Dispose();
                     image.Dispose();
                     image = map;
                 }
@@ -77,6 +79,10 @@ class ToPdf
             catch (Exception ex)
             {
                 Console.WriteLine(string.Format("({0}){1}，转换失败：{2}", i, imageList[i], ex.Message));
+                if (image != null)
+                {
+                    image.Dispose();
+                }
                 outList.Add("");
             }
         }

@@ -96,7 +96,7 @@ class Util
         try
         {
             string[] strArr;
-            string[] pageArr = pageSet.Split(',');
+            string[] pageArr = pageSet.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < pageArr.Length; i++)
             {
                 if (!pageArr[i].Contains("-"))
@@ -104,7 +104,7 @@ class Util
                     int value = 0;
                     if (int.TryParse(pageArr[i].Trim(), out value))
                     {
-                        if (count == -1 || value <= count)
+                        if ((count == -1 || value <= count) && !pageList.Contains(value))
                         {
                             pageList.Add(value);
                         }

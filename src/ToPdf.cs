@@ -20,21 +20,21 @@ class ToPdf
                 // outList always has one entry per input and the indexes match.
                 image = System.Drawing.Image.FromFile(imageList[i]);
                 int newWidth = image.Width;
-                int newHight = image.Height;
+                int newHeight = image.Height;
                 // The product is computed as long, so a huge image cannot wrap below the limit.
-                long pixelTotal = (long)newWidth * newHight;
-                long find = 100000000;
+                long pixelTotal = (long)newWidth * newHeight;
+                long maxPixels = 100000000;
                 // The limit is 100,000,000 pixels. For example, 20000x10000 has a ratio of 2, and
                 // each side is divided by that ratio, giving 10000x5000 (about a quarter of the
                 // pixels, not half).
-                if (pixelTotal > find)
+                if (pixelTotal > maxPixels)
                 {
-                    double chazhi = pixelTotal * 1.0 / find;
-                    newWidth = (int)(newWidth / chazhi);
-                    newHight = (int)(newHight / chazhi);
-                    Bitmap map = new Bitmap(newWidth, newHight, PixelFormat.Format32bppArgb);
+                    double ratio = pixelTotal * 1.0 / maxPixels;
+                    newWidth = (int)(newWidth / ratio);
+                    newHeight = (int)(newHeight / ratio);
+                    Bitmap map = new Bitmap(newWidth, newHeight, PixelFormat.Format32bppArgb);
                     Graphics g = Graphics.FromImage(map);
-                    g.DrawImage(image, new System.Drawing.Rectangle(0, 0, newWidth, newHight));
+                    g.DrawImage(image, new System.Drawing.Rectangle(0, 0, newWidth, newHeight));
                     g.Dispose();
                     image.Dispose();
                     image = map;

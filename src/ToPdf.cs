@@ -89,19 +89,19 @@ class ToPdf
         return outList;
     }
     /// <param name="outPath">pdf输出位置</param>
-    /// <param name="imagIni">image的路径列表文件</param>
-    public static int ImageToPdf(string outPath, string imagIni, string mergeName)
+    /// <param name="imageListFile">image的路径列表文件</param>
+    public static int ImageToPdf(string outPath, string imageListFile, string mergeName)
     {
         List<string> imgList = new List<string>();
         // Returns 0 when the list file is missing; otherwise 1, or the result of Merge when a
         // merged name is given.
-        if (string.IsNullOrEmpty(imagIni) || !File.Exists(imagIni))
+        if (string.IsNullOrEmpty(imageListFile) || !File.Exists(imageListFile))
         {
             return 0;
         }
         try
         {
-            using (FileStream fs = new FileStream(imagIni, FileMode.Open, FileAccess.Read))
+            using (FileStream fs = new FileStream(imageListFile, FileMode.Open, FileAccess.Read))
             {
                 StreamReader sr = new StreamReader(fs, Encoding.Default);
                 string strLine;

@@ -291,9 +291,8 @@ class OperPdf
             //添加水印
             if (!string.IsNullOrEmpty(waterTxt) && waterPageNum>0)
             {
-                TextStamp txtStamp = null;
                 //添加水印
-                txtStamp = new TextStamp(new FormattedText(waterTxt, System.Drawing.Color.Blue, System.Drawing.Color.Transparent, FontStyle.Helvetica, EncodingType.Unicode, true, 50));
+                TextStamp txtStamp = new TextStamp(new FormattedText(waterTxt, System.Drawing.Color.Blue, System.Drawing.Color.Transparent, FontStyle.Helvetica, EncodingType.Unicode, true, 50));
                 txtStamp.Opacity = 0.5;
                 txtStamp.RotateAngle = 45;
                 txtStamp.HorizontalAlignment = HorizontalAlignment.Center;
